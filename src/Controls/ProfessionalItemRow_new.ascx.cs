@@ -123,7 +123,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
     ///自动生成的字段。
     ///若要进行修改，请将字段声明从设计器文件移到代码隐藏文件。
     ///</remarks>
-    protected global::ASP.controls_loginregister_ascx PanelLoginRegister;
+    protected global::Controls_LoginRegister PanelLoginRegister;
     
     /// <summary>
     ///petNameTxtBox 控件。
@@ -339,7 +339,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
     ///自动生成的字段。
     ///若要进行修改，请将字段声明从设计器文件移到代码隐藏文件。
     ///</remarks>
-    protected global::ASP.controls_popupofficedescription_ascx popUp;
+    protected global::Controls_PopUpOfficeDescription popUp;
 
     /// <summary>
     ///professionalInfo 控件。
@@ -763,6 +763,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
     protected void LoginRegister_LoggedOn(object sender, EventArgs e) {
         PanelLoggedOn.Visible = true;
         PanelLoginRegister.Visible = false;
+        loadpetnames();
         this.LiteralDetails.InnerText = HiddenTextDetails.Value;
         int appid = int.Parse(HiddenAppId.Value);
         DateTime apptime;

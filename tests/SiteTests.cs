@@ -1,0 +1,86 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Xunit;
+using static Browser;
+
+/// <summary>
+/// The site's jobs as a visitor does them, against the site that ./run.sh started with the sample data.
+/// One class, so that the bookings run one after another.
+/// </summary>
+public class SiteTests {
+    private readonly Browser browser = new Browser();
+
+    [Fact]
+    public async Task StartPageListsVisitReasonsAndOneMarkedRowForEachProfessional() {
+        string html = await browser.Get();
+        Assert.Contains("<option selected=\"selected\" value=\"1\">Check-up</option>", html);
+        Assert.Contains("Paws & Claws Clinic (Dana Reyes)", html);
+        Assert.Contains("mapfiles/markerA.png", html);
+        Assert.Contains("Oak Tree Vets (Sam Lee)", html);
+        Assert.Contains("mapfiles/markerB.png", html);
+    }
+
+    [Fact]
+    public async Task RowShowsAddressPhotoAndSevenDaysOfTimesOrTheEmptyCell() {
+        string html = await browser.Get();
+        string first = html.Substring(0, html.IndexOf("RepeaterResults_ctl01_"));
+        Assert.Contains("12 Elm Street<br/>Springfield", first);
+        Assert.Equal(7, first.Split("<td class=\"day\">").Length - 1);
+        Assert.Contains("02:00PM <small>1 hr 30 min</small>", first);
+        Assert.Contains("\"02:00PM, " + DateTime.Today.AddDays(6).ToString("dddd, MMMM dd, yyyy", CultureInfo.InvariantCulture) + "\"", first);
+        Assert.Contains("No free times in the coming days.", html.Substring(html.IndexOf("RepeaterResults_ctl01_")));
+        byte[] photo = await new HttpClient().GetByteArrayAsync(Site + "ProfessionalImage.aspx?professionalid=1");
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, photo.Take(4));
+    }
+
+    [Fact]
+    public async Task SignedOutVisitorLogsInAndTheDialogOpensForTheTimeWithTheFirstPet() {
+        await browser.Get();
+        Assert.Contains(Row + "PanelLoginRegister$ButtonLogin", browser.Html);
+        var (id, details) = browser.Times()[0];
+        string html = await browser.LogIn("alex@mail.example", "secret", browser.Time(id, details));
+        Assert.Contains("," + id + ",\"" + details + "\",\"3\");", html);
+        Assert.Contains("<option value=\"1\">Rex</option>", html);
+        Assert.Contains("value=\"24.5\"", html);
+        Assert.DoesNotContain(Row + "PanelLoginRegister$ButtonLogin", html);
+    }
+
+    [Fact]
+    public async Task WrongPasswordIsRefused() {
+        await browser.Get();
+        var (id, details) = browser.Times()[0];
+        string html = await browser.LogIn("alex@mail.example", "wrong", browser.Time(id, details));
+        Assert.Contains("Wrong email or password.", html);
+        Assert.Contains(Row + "PanelLoginRegister$ButtonLogin", html);
+        Assert.DoesNotContain(",\"3\");", html);
+    }
+
+    [Fact]
+    public async Task ChoosingTheOtherPetFillsItsDetailsAndACatHasNoBreed() {
+        await browser.Get();
+        var (id, details) = browser.Times()[0];
+        await browser.LogIn("alex@mail.example", "secret", browser.Time(id, details));
+        string html = await browser.Post(("__EVENTTARGET", Row + "ddlpetnames"), (Row + "ddlpetnames", "2"));
+        Assert.Contains("value=\"4.2\"", html);
+        Assert.Contains("<option selected=\"selected\" value=\"2\">Cat</option>", html);
+        Assert.Matches("<select name=\"" + Regex.Escape(Row) + "breedTxtBox\"[^>]* disabled=\"disabled\"", html);
+    }
+
+    [Fact]
+    public async Task ConfirmingBooksTheTimeWhichLeavesTheCalendarAndCannotBeBookedAgain() {
+        await browser.Get();
+        var (id, details) = browser.Times()[0];
+        await browser.LogIn("alex@mail.example", "secret", browser.Time(id, details));
+        string html = await browser.Confirm(browser.Time(id, details));
+        Assert.Contains("Your appointment for " + details + " has been made.", html);
+
+        html = await browser.Post(("__EVENTARGUMENT", "RefreshCalendar"));
+        Assert.DoesNotContain(browser.Times(), t => t.id == id);
+
+        var other = new Browser();
+        await other.Get();
+        await other.LogIn("alex@mail.example", "secret", other.Time(id, details));
+        html = await other.Confirm(other.Time(id, details));
+        Assert.Contains("This time has already been booked. Please choose another time.", html);
+    }
+}
