@@ -83,4 +83,51 @@ public class SiteTests {
         html = await other.Confirm(other.Time(id, details));
         Assert.Contains("This time has already been booked. Please choose another time.", html);
     }
+
+    [Fact]
+    public async Task BookingSendsTheConfirmationTheAppointmentEmailsAndBothSms() {
+        await browser.Get();
+        var (id, details) = browser.Times()[0];
+        await browser.LogIn("alex@mail.example", "secret", browser.Time(id, details));
+        await browser.Post(("__EVENTTARGET", Row + "ddlpetnames"), (Row + "ddlpetnames", "2"));
+        string note = "Shy with strangers " + Guid.NewGuid();
+        string html = await browser.Confirm(browser.Time(id, details).Concat(new[] { (Row + "client", "rdb_oldclient"), (Row + "specialInstructionsTxtBox", note) }).ToArray());
+        Assert.Contains("has been made", html);
+
+        List<string> mails = Mails(details);
+        Assert.Contains(mails, m => m.Contains("To: alex@mail.example") && m.Contains("with Dana Reyes at Paws &amp; Claws Clinic")
+                                    && m.Contains("Alex Morgan is an existing customer."));
+        foreach (string to in new[] { "To: clinic@paws.example", "To: \"MelneRia bookings\" <owner@melneria.example>" }) {
+            Assert.Contains(mails, m => m.Contains(to) && m.Contains("<p>Pet type: 2</p>") && m.Contains(note));
+        }
+        string sms = Log("sms.log");
+        Assert.Contains("+15550300\tThis SMS is just for reminding you have a " + details + "\n", sms);
+        Assert.Contains("+15550100\tAlex Morgan made an appointment for " + details + "\n", sms);
+    }
+
+    [Fact]
+    public async Task NewVisitorWithoutNoticesGetsNoEmailOrSmsWhileTheOwnerIsMailed() {
+        await browser.Get();
+        var (id, details) = browser.Times()[0];
+        string email = Guid.NewGuid().ToString("N") + "@mail.example";
+        string register = Row + "PanelLoginRegister$";
+        await browser.Post(browser.Time(id, details).Concat(new[] { (register + "TextFirstName", "Robin"), (register + "TextLastName", "Fox"),
+            (register + "TextNewEmail", email), (register + "TextPhone", "+15550999"), (register + "TextNewPassword", "pw"), (register + "ButtonRegister", "Register") }).ToArray());
+        Assert.Contains(",\"" + details + "\",\"", browser.Html);
+        Assert.Contains("has been made", await browser.Confirm(browser.Time(id, details)));
+
+        List<string> mails = Mails(details);
+        Assert.DoesNotContain(mails, m => m.Contains("To: " + email));
+        Assert.Contains(mails, m => m.Contains("<owner@melneria.example>") && m.Contains("Email: " + email));
+        Assert.DoesNotContain("+15550999", Log("sms.log"));
+    }
+
+    /// <summary>A log that ./run.sh keeps in .run/: mail.log (the SMTP server's) or sms.log (the SMS gateway stand-in's).</summary>
+    private static string Log(string name) {
+        return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../.run", name));
+    }
+
+    private static List<string> Mails(string details) {
+        return Log("mail.log").Split("---------- MESSAGE FOLLOWS").Where(m => m.Contains(details)).ToList();
+    }
 }
