@@ -32,6 +32,7 @@ PGPASSWORD=petsite psql -h 127.0.0.1 -U petsite -d petsite -q -v ON_ERROR_STOP=1
 
 # mail goes to a local SMTP server that prints each message; SMS to the gateway's stand-in, through http_proxy
 /usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:8025 >"$run/mail.log" 2>&1 & echo $! >"$run/smtp.pid"
+rm -f "$run/sms.log"
 /usr/bin/python3 stubs/sms_gateway.py 8026 "$run/sms.log" >"$run/sms-gateway.log" 2>&1 & echo $! >"$run/sms.pid"
 MONO_IOMAP=all http_proxy=http://127.0.0.1:8026 nohup fastcgi-mono-server4 /applications=/:"$top/src" /socket=tcp:127.0.0.1:9000 \
     >"$run/fastcgi.log" 2>&1 & echo $! >"$run/fastcgi.pid"

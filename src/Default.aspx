@@ -12,6 +12,7 @@
         .dialog { position: fixed; top: 40px; left: 30%; width: 40%; background: #fff; border: 1px solid #888; padding: 12px; }
         .x { float: right; text-decoration: none; }
         .form label { display: block; margin: 4px 0; }
+        .form input[type=radio] + label { display: inline; }
         .error { color: #b00; }
     </style>
     <script type="text/javascript">
