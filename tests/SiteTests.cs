@@ -29,6 +29,7 @@ public class SiteTests {
         Assert.Contains("02:00PM <small>1 hr 30 min</small>", first);
         Assert.Contains("\"02:00PM, " + DateTime.Today.AddDays(6).ToString("dddd, MMMM dd, yyyy", CultureInfo.InvariantCulture) + "\"", first);
         Assert.Contains("No free times in the coming days.", html.Substring(html.IndexOf("RepeaterResults_ctl01_")));
+        Assert.Contains("3 Oak &amp; Main Road<br/>Shelbyville", html);
         byte[] photo = await new HttpClient().GetByteArrayAsync(Site + "ProfessionalImage.aspx?professionalid=1");
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, photo.Take(4));
     }
@@ -86,23 +87,40 @@ public class SiteTests {
 
     [Fact]
     public async Task BookingSendsTheConfirmationTheAppointmentEmailsAndBothSms() {
+        // two bookings, each by a new visitor session: the second's SMS go out only if the first's gateway responses were closed
+        foreach (Browser browser in new[] { new Browser(), new Browser() }) {
+            await browser.Get();
+            var (id, details) = browser.Times()[0];
+            await browser.LogIn("alex@mail.example", "secret", browser.Time(id, details));
+            await browser.Post(("__EVENTTARGET", Row + "ddlpetnames"), (Row + "ddlpetnames", "2"));
+            string note = "Shy with strangers " + Guid.NewGuid();
+            string html = await browser.Confirm(browser.Time(id, details).Concat(new[] { (Row + "client", "rdb_oldclient"), (Row + "specialInstructionsTxtBox", note) }).ToArray());
+            Assert.Contains("has been made", html);
+
+            List<string> mails = Mails(details);
+            Assert.Contains(mails, m => m.Contains("To: alex@mail.example") && m.Contains("with Dana Reyes at Paws &amp; Claws Clinic")
+                                        && m.Contains("Alex Morgan is an existing customer."));
+            foreach (string to in new[] { "To: clinic@paws.example", "To: \"MelneRia bookings\" <owner@melneria.example>" }) {
+                Assert.Contains(mails, m => m.Contains(to) && m.Contains("<p>Pet type: 2</p>") && m.Contains(note));
+            }
+            string sms = Log("sms.log");
+            Assert.Contains("+15550300\tThis SMS is just for reminding you have a " + details + "\n", sms);
+            Assert.Contains("+15550100\tAlex Morgan made an appointment for " + details + "\n", sms);
+        }
+    }
+
+    [Fact]
+    public async Task AnSmsTheGatewayRefusesLeavesTheProfessionalAndOwnerNotices() {
         await browser.Get();
         var (id, details) = browser.Times()[0];
-        await browser.LogIn("alex@mail.example", "secret", browser.Time(id, details));
-        await browser.Post(("__EVENTTARGET", Row + "ddlpetnames"), (Row + "ddlpetnames", "2"));
-        string note = "Shy with strangers " + Guid.NewGuid();
-        string html = await browser.Confirm(browser.Time(id, details).Concat(new[] { (Row + "client", "rdb_oldclient"), (Row + "specialInstructionsTxtBox", note) }).ToArray());
-        Assert.Contains("has been made", html);
+        await browser.LogIn("kim@mail.example", "secret", browser.Time(id, details));
+        Assert.Contains("has been made", await browser.Confirm(browser.Time(id, details)));
 
         List<string> mails = Mails(details);
-        Assert.Contains(mails, m => m.Contains("To: alex@mail.example") && m.Contains("with Dana Reyes at Paws &amp; Claws Clinic")
-                                    && m.Contains("Alex Morgan is an existing customer."));
-        foreach (string to in new[] { "To: clinic@paws.example", "To: \"MelneRia bookings\" <owner@melneria.example>" }) {
-            Assert.Contains(mails, m => m.Contains(to) && m.Contains("<p>Pet type: 2</p>") && m.Contains(note));
-        }
-        string sms = Log("sms.log");
-        Assert.Contains("+15550300\tThis SMS is just for reminding you have a " + details + "\n", sms);
-        Assert.Contains("+15550100\tAlex Morgan made an appointment for " + details + "\n", sms);
+        Assert.Contains(mails, m => m.Contains("To: kim@mail.example"));
+        Assert.Contains(mails, m => m.Contains("To: clinic@paws.example") && m.Contains("Email: kim@mail.example"));
+        Assert.Contains(mails, m => m.Contains("<owner@melneria.example>") && m.Contains("Email: kim@mail.example"));
+        Assert.Contains("+15550100\tKim Park made an appointment for " + details + "\n", Log("sms.log"));
     }
 
     [Fact]

@@ -489,6 +489,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
             petTypeDropDown.DataBind();
             breedTxtBox.DataSource = dataContext.Breeds;
             breedTxtBox.DataBind();
+            dataContext.Dispose();
         }
 
         loadpetnames();
@@ -513,6 +514,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
                     ddlpetnames.Visible = false;
                     petNameTxtBox.Visible = true;
                 }
+                pd.Dispose();
             }
         }
     }
@@ -544,6 +546,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
                 } 
             }
         }
+        pd.Dispose();
     }
 
     private void loadpetdata() {
@@ -611,7 +614,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
                 RepeaterDays.DataBind();
             }
             LiteralName.Text = item.name + " (" + item.firstname + " " + item.lastname + ")";
-            professionalDescription.Text = item.address1 + "<br/>" + item.address2;
+            professionalDescription.Text = HttpUtility.HtmlEncode(item.address1) + "<br/>" + HttpUtility.HtmlEncode(item.address2);
             if(item.image != null) {
                 professionalImage.Src = "~/ProfessionalImage.aspx?professionalid=" + item.id;
                 professionalImage2.Src = "~/ProfessionalImage.aspx?ProfessionalID=" + item.id;
@@ -689,7 +692,11 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
 
                         System.Net.HttpWebRequest hwr = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(address);
                         hwr.Timeout = 1000;
-                        System.Net.HttpWebResponse hresp = (System.Net.HttpWebResponse)hwr.GetResponse();
+                        try {
+                            System.Net.HttpWebResponse hresp = (System.Net.HttpWebResponse)hwr.GetResponse();
+                            hresp.Close();
+                        }
+                        catch { }
                     }
 
                     text = System.IO.File.ReadAllText(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath + "\\emails\\appointment_template.html");
@@ -731,6 +738,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
                         System.Net.HttpWebRequest hwr = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(address);
                         hwr.Timeout = 1000;
                         System.Net.HttpWebResponse hresp = (System.Net.HttpWebResponse)hwr.GetResponse();
+                        hresp.Close();
                     }
                 }
                 catch(Exception) {
@@ -748,14 +756,14 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
 
     protected string GetDuration(int m) {
         string duration = "";
-        if(m > 30) {
+        if(m >= 60) {
             duration += (m / 60) + " hr";
         }
-        if (m % 60 == 30) {
+        if (m % 60 != 0) {
             if(duration != "") {
                 duration += " ";
             }
-            duration += "30 min";
+            duration += (m % 60) + " min";
         }
         return duration;
     }
