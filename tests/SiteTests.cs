@@ -64,7 +64,7 @@ public class SiteTests {
         string html = await browser.Post(("__EVENTTARGET", Row + "ddlpetnames"), (Row + "ddlpetnames", "2"));
         Assert.Contains("value=\"4.2\"", html);
         Assert.Contains("<option selected=\"selected\" value=\"2\">Cat</option>", html);
-        Assert.Matches("<select name=\"" + Regex.Escape(Row) + "breedTxtBox\"[^>]* disabled=\"disabled\"", html);
+        Assert.Matches("<select name=\"" + Regex.Escape(Row) + "breedDropDown\"[^>]* disabled=\"disabled\"", html);
     }
 
     [Fact]

@@ -38,7 +38,7 @@
                     <asp:DropDownList ID="ddlpetnames" runat="server" DataTextField="petname" DataValueField="id" AutoPostBack="true" OnSelectedIndexChanged="ddlpet_names_selectindexchanged" /></label>
                 <div id="petTypePanel" runat="server">
                     <label>Pet type <asp:DropDownList ID="petTypeDropDown" runat="server" DataTextField="name" DataValueField="id" AutoPostBack="true" OnSelectedIndexChanged="petTypeDropDown_OnSelectedIndexChanged" /></label>
-                    <label>Breed <asp:DropDownList ID="breedTxtBox" runat="server" DataTextField="name" DataValueField="id" /></label>
+                    <label>Breed <asp:DropDownList ID="breedDropDown" runat="server" DataTextField="name" DataValueField="id" /></label>
                     <label>Gender <asp:DropDownList ID="petGenderDropDown" runat="server"><asp:ListItem>Male</asp:ListItem><asp:ListItem>Female</asp:ListItem></asp:DropDownList></label>
                     <label>Weight <asp:TextBox ID="petWeightTxtBox" runat="server" /></label>
                     <label>Date of birth <asp:TextBox ID="dobTxtBox" runat="server" /></label>

@@ -90,13 +90,13 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
     protected global::System.Web.UI.WebControls.RadioButton rdb_oldclient;
     
     /// <summary>
-    ///visited_befoe 控件。
+    ///visited_before 控件。
     ///</summary>
     /// <remarks>
     ///自动生成的字段。
     ///若要进行修改，请将字段声明从设计器文件移到代码隐藏文件。
     ///</remarks>
-    protected global::System.Web.UI.HtmlControls.HtmlGenericControl visited_befoe;
+    protected global::System.Web.UI.HtmlControls.HtmlGenericControl visited_before;
     
     /// <summary>
     ///RepeaterFields 控件。
@@ -171,13 +171,13 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
     protected global::System.Web.UI.WebControls.DropDownList petGenderDropDown;
     
     /// <summary>
-    ///breedTxtBox 控件。
+    ///breedDropDown 控件。
     ///</summary>
     /// <remarks>
     ///自动生成的字段。
     ///若要进行修改，请将字段声明从设计器文件移到代码隐藏文件。
     ///</remarks>
-    protected global::System.Web.UI.WebControls.DropDownList breedTxtBox;
+    protected global::System.Web.UI.WebControls.DropDownList breedDropDown;
     
     /// <summary>
     ///temperamentTxtBox 控件。
@@ -225,13 +225,13 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
     protected global::System.Web.UI.HtmlControls.HtmlGenericControl petSpecialInstructionsPanel;
     
     /// <summary>
-    ///ctrl_containaer 控件。
+    ///ctrl_container 控件。
     ///</summary>
     /// <remarks>
     ///自动生成的字段。
     ///若要进行修改，请将字段声明从设计器文件移到代码隐藏文件。
     ///</remarks>
-    protected global::System.Web.UI.HtmlControls.HtmlGenericControl ctrl_containaer;
+    protected global::System.Web.UI.HtmlControls.HtmlGenericControl ctrl_container;
     
     /// <summary>
     ///LinkConfirm 控件。
@@ -487,8 +487,8 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
             PetDataContext dataContext = new PetDataContext();
             petTypeDropDown.DataSource = dataContext.PetTypes;
             petTypeDropDown.DataBind();
-            breedTxtBox.DataSource = dataContext.Breeds;
-            breedTxtBox.DataBind();
+            breedDropDown.DataSource = dataContext.Breeds;
+            breedDropDown.DataBind();
             dataContext.Dispose();
         }
 
@@ -536,13 +536,13 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
                 if(petTypeDropDown.Items.Count > 0) {
                     petTypeDropDown.ClearSelection();
                     petTypeDropDown.Items.FindByValue(p1.pettypeid.ToString()).Selected = true;
-                    breedTxtBox.Enabled = petTypeDropDown.SelectedItem.Text != "Cat"; 
+                    breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text != "Cat"; 
 
                     petGenderDropDown.ClearSelection();
                     petGenderDropDown.Items.FindByValue(p1.gender).Selected = true;
 
-                    breedTxtBox.ClearSelection();
-                    breedTxtBox.Items.FindByValue(p1.breedid.ToString()).Selected = true;
+                    breedDropDown.ClearSelection();
+                    breedDropDown.Items.FindByValue(p1.breedid.ToString()).Selected = true;
                 } 
             }
         }
@@ -565,13 +565,13 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
             if(petTypeDropDown.Items.Count > 0) {
                 petTypeDropDown.ClearSelection();
                 petTypeDropDown.Items.FindByValue(p.pettypeid.ToString()).Selected = true;
-                breedTxtBox.Enabled = petTypeDropDown.SelectedItem.Text != "Cat"; 
+                breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text != "Cat"; 
 
                 petGenderDropDown.ClearSelection();
                 petGenderDropDown.Items.FindByValue(p.gender).Selected = true;
 
-                breedTxtBox.ClearSelection();
-                breedTxtBox.Items.FindByValue(p.breedid.ToString()).Selected = true;
+                breedDropDown.ClearSelection();
+                breedDropDown.Items.FindByValue(p.breedid.ToString()).Selected = true;
             }
         }
     }
@@ -593,15 +593,15 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
         using(PetDataContext dataContext = new PetDataContext()) {
             DateTime startSearchDate = StartDate;
             DateTime endSearchDate = startSearchDate.AddDays(7+SkipDays.Length*(SkipDays.Length + 1));
-            ProfessionalDay[] service = new PetService().GetProfessionalCalendarAvailable(item.id, startSearchDate, endSearchDate);
-            var resultPd = service.Where(d=>!SkipDays.Contains(d.date.DayOfWeek)).Take(7);
-            foreach(var resulProfDay in resultPd) {
+            ProfessionalDay[] days = new PetService().GetProfessionalCalendarAvailable(item.id, startSearchDate, endSearchDate);
+            var resultPd = days.Where(d=>!SkipDays.Contains(d.date.DayOfWeek)).Take(7);
+            foreach(var resultProfDay in resultPd) {
                 if(item.calendar != null) {
-                    var professionalDay = item.calendar.FirstOrDefault(c => c.date == resulProfDay.date);
-                    resulProfDay.AvailableTimes = professionalDay != null ? professionalDay.AvailableTimes : null;
+                    var professionalDay = item.calendar.FirstOrDefault(c => c.date == resultProfDay.date);
+                    resultProfDay.AvailableTimes = professionalDay != null ? professionalDay.AvailableTimes : null;
                 }
                 else {
-                    resulProfDay.AvailableTimes = null;
+                    resultProfDay.AvailableTimes = null;
                 }
             }
             if(resultPd == null || !resultPd.Any(pd => (pd.AvailableTimes != null) && pd.AvailableTimes.Length > 0)) {
@@ -631,9 +631,9 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
         Repeater repeater = (Repeater)e.Item.FindControl("RepeaterHours");
         var avaItems = ((ProfessionalDay)e.Item.DataItem).AvailableTimes;
         if(avaItems != null) {
-            var resultA = avaItems.Where(r => r.start.TimeOfDay >= StartTime.TimeOfDay && r.finish.TimeOfDay <= EndTime.TimeOfDay
+            var resultTimes = avaItems.Where(r => r.start.TimeOfDay >= StartTime.TimeOfDay && r.finish.TimeOfDay <= EndTime.TimeOfDay
                         && r.start > StartDate);
-            repeater.DataSource = resultA;
+            repeater.DataSource = resultTimes;
             repeater.DataBind();
         }
     }
@@ -785,7 +785,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
         LinkClose.Visible = false;
     }
     protected void petTypeDropDown_OnSelectedIndexChanged(object sender, EventArgs e) {
-        breedTxtBox.Enabled = petTypeDropDown.SelectedItem.Text != "Cat"; 
+        breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text != "Cat"; 
     }
 
     protected void Button1_Click(object sender, EventArgs e) {
