@@ -640,7 +640,6 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
 
     protected void LinkConfirm_Click(object sender, EventArgs e) {
         int appid = int.Parse(HiddenAppId.Value);
-        int reasonID = this.ReasonID;
         LiteralDetails.InnerText = HiddenTextDetails.Value;
         PetDataContext dataContext = new PetDataContext();
         try {
@@ -655,7 +654,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
                 specialinstructions = this.specialInstructionsTxtBox.Text.Trim();
             }
 
-            BookingResult result = new PetService ().BookAppointments(appid, userid, new int[]{ reasonID }, pettype, specialinstructions, "", "", "", "", "", DateTime.Now);
+            BookingResult result = new PetService ().BookAppointments(appid, userid, new int[]{ this.ReasonID }, pettype, specialinstructions, "", "", "", "", "", DateTime.Now);
             if(result.success) {
                 LabelBookingTitle.InnerText = "Confirmation";
                 LiteralDetails.InnerText = "Your appointment for " + HiddenTextDetails.Value + " has been made. You will receive a confirmation email shortly.";
@@ -686,7 +685,7 @@ public class Controls_ProfessionalItemRow_new : global::System.Web.UI.UserContro
                     }
                     catch { }
 
-                    if(visitor.notifysms != null && visitor.notifysms.Value == true) {
+                    if(visitor.notifysms != null && visitor.notifysms.Value) {
                         string sms = "This SMS is just for reminding you have a " + this.HiddenTextDetails.Value;
                         Uri address = new Uri ("http://api.clickatell.com/http/sendmsg?user=YOUR_SMS_USER&password=YOUR_SMS_PASSWORD&api_id=YOUR_SMS_API_ID&to=" + Uri.EscapeDataString(visitor.phone ?? "") + "&text=" + Uri.EscapeDataString(sms));
 
