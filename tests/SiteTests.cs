@@ -4,7 +4,7 @@ using Xunit;
 using static Browser;
 
 /// <summary>
-/// The site's jobs as a visitor does them, against the site that ./run.sh started with the sample data.
+/// What a visitor does on the site, against the site that ./run.sh started with the sample data.
 /// One class, so that the bookings run one after another.
 /// </summary>
 public class SiteTests {
